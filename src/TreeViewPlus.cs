@@ -15,7 +15,7 @@ namespace Pritatia.Components
 	internal struct NMHDR
 	{
 		public IntPtr hwndFrom;
-		public int idfrom;
+		public IntPtr idfrom;
 		public int code;
 	}
 
@@ -39,7 +39,7 @@ namespace Pritatia.Components
 
 		//regular custom draw does not work, so the reflected notification is handled
 		private const int
-			OCM_NOTIFY = 0x2000 + 0x0000 + 270, //OCM_BASE + WM_NOTIFY
+			OCM_NOTIFY = 0x2000 + 0x004E, //OCM_BASE + WM_NOTIFY
 			NM_FIRST = 0,
 			NM_CUSTOMDRAW = NM_FIRST-12,
 			CDDS_ITEMPREPAINT = 0x10000 + 0x00000 + 1,
