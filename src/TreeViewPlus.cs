@@ -164,6 +164,7 @@ namespace Pritatia.Components
 						{
 							if(g!=null)
 								g.Dispose();
+							brBack.Dispose();
 						}
 					}
 				}
