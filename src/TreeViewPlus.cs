@@ -140,7 +140,7 @@ namespace Pritatia.Components
 				TreeNode node = base.GetNodeAt(rc.Location.X + 1, rc.Location.Y + 1);
 				if(node!=null && !node.IsEditing)
 				{
-					string s = (string) this._getNodeInfo(node);
+					string s = this._getNodeInfo(node);
 					if(s!=null)
 					{
 						//find the client region
