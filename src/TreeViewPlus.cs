@@ -42,8 +42,8 @@ namespace Pritatia.Components
 			OCM_NOTIFY = 0x2000 + 0x004E, //OCM_BASE + WM_NOTIFY
 			NM_FIRST = 0,
 			NM_CUSTOMDRAW = NM_FIRST-12,
-			CDDS_ITEMPREPAINT = 0x10000 + 0x00000 + 1,
-			CDRF_NOTIFYSUBITEMDRAW = 0x00000+0x0020;
+			CDDS_ITEMPREPAINT = 0x10000 + 1,
+			CDRF_NOTIFYSUBITEMDRAW = 0x0020;
 	
 		//used to set the common control version of the tree view
 		private const int
