@@ -43,7 +43,7 @@ namespace Pritatia.Components
 			NM_FIRST = 0,
 			NM_CUSTOMDRAW = NM_FIRST-12,
 			CDDS_ITEMPREPAINT = 0x10000 + 1,
-			CDRF_NOTIFYSUBITEMDRAW = 0x0020;
+			CDRF_NOTIFYITEMDRAW = 0x0020;
 	
 		//used to set the common control version of the tree view
 		private const int
@@ -118,7 +118,7 @@ namespace Pritatia.Components
 					}
 					else
 						//other stages => ask for notifications for every item
-						m.Result=(IntPtr) CDRF_NOTIFYSUBITEMDRAW;
+						m.Result=(IntPtr) CDRF_NOTIFYITEMDRAW;
 				}
 			}
 
